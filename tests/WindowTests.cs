@@ -173,4 +173,16 @@ public class WindowTests {
         Frame(modal, new Event { type = EventType.MouseDrag, mousePosition = new Vector2(180f, 80f), delta = new Vector2(30f, 20f) });
         Assert.Equal(new Rect(100f, 50f, 300f, 400f), modal.Rect);
     }
+
+    [Fact]
+    public void TexturesAndBoxesAreDrawnWithTheGameSkin() {
+        var texture = new Texture2D(1, 1, TextureFormat.RGBA32, false);
+        GUI.Drawn.Clear();
+        EvrivikGui.DrawTexture(new Rect(1f, 2f, 3f, 4f), EvrivikGui.TextureStyle(texture));
+        Assert.Same(texture, GUI.Drawn.Single().Style.normal.background);
+
+        var box = EvrivikGui.BoxStyle(15, TextAnchor.MiddleCenter);
+        Assert.Equal((15, TextAnchor.MiddleCenter, true), (box.fontSize, box.alignment, box.richText));
+        Assert.Same(GUI.skin.box.padding, box.padding);
+    }
 }
