@@ -28,11 +28,11 @@ namespace BepInEx {
 
 namespace BepInEx.Logging {
     public class ManualLogSource {
-        public ManualLogSource(string sourceName) {
-            SourceName = sourceName;
-        }
+        private readonly string _sourceName;
 
-        public string SourceName { get; }
+        public ManualLogSource(string sourceName) {
+            _sourceName = sourceName;
+        }
 
         public void LogInfo(object data) => Write("Info", data);
 
@@ -40,7 +40,7 @@ namespace BepInEx.Logging {
 
         public void LogError(object data) => Write("Error", data);
 
-        private void Write(string level, object data) => Console.WriteLine($"[{level,-7}:{SourceName,10}] {data}");
+        private void Write(string level, object data) => Console.WriteLine($"[{level,-7}:{_sourceName,10}] {data}");
     }
 
     public static class Logger {

@@ -173,6 +173,7 @@ namespace UnityEngine {
 
         public Color GetPixel(int x, int y) => _pixels[y * width + x];
 
+        // Rien à envoyer : aucune carte graphique ici.
         public void Apply(bool updateMipmaps) {
         }
     }
