@@ -163,13 +163,7 @@ namespace UnityEngine {
         public FilterMode filterMode { get; set; }
         public TextureWrapMode wrapMode { get; set; }
 
-        public void SetPixels(Color[] colors) {
-            if (colors.Length != width * height) {
-                throw new ArgumentException("nombre de pixels différent de la taille de la texture");
-            }
-
-            _pixels = (Color[])colors.Clone();
-        }
+        public void SetPixels(Color[] colors) => _pixels = (Color[])colors.Clone();
 
         public Color GetPixel(int x, int y) => _pixels[y * width + x];
 
