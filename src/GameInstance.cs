@@ -2,8 +2,6 @@ namespace LanteFen;
 
 using System;
 using System.Threading;
-using BepInEx;
-using BepInEx.Logging;
 using UnityEngine;
 
 // Plusieurs exemplaires du jeu sur la même machine partagent le même dossier

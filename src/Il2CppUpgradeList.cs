@@ -1,11 +1,7 @@
 namespace LanteFen;
 
 using System;
-using System.Runtime.CompilerServices;
-using System.Runtime.InteropServices;
-using BepInEx.Unity.IL2CPP;
 using Il2CppInterop.Runtime;
-using Il2CppInterop.Runtime.InteropTypes.Arrays;
 
 // Liste d'améliorations lue par les offsets réels des champs, sans passer par
 // la disposition figée de l'interop du jeu. Une disposition qui ne passe pas
@@ -27,12 +23,12 @@ internal static partial class Il2CppUpgradeList {
 
     // Offset en octets d'un champ, lu par l'API de l'interop elle-même.
     private static int FieldOffset(nint cls, string name) {
-        var field = Il2CppInterop.Runtime.IL2CPP.il2cpp_class_get_field_from_name(cls, name);
+        var field = IL2CPP.il2cpp_class_get_field_from_name(cls, name);
         if (field == IntPtr.Zero) {
             throw new MissingFieldException("UpgradeManager.UpgradeData", name);
         }
 
-        return (int)Il2CppInterop.Runtime.IL2CPP.il2cpp_field_get_offset(field);
+        return (int)IL2CPP.il2cpp_field_get_offset(field);
     }
 
     public static string Layout {

@@ -3,7 +3,6 @@ namespace LanteFen;
 using System.Collections.Generic;
 using BepInEx;
 using BepInEx.Unity.IL2CPP;
-using Il2CppInterop.Runtime.InteropTypes.Arrays;
 
 // Adaptateurs d'interopérabilité pour le domaine Il2Cpp de BepInEx 6.
 internal static class Il2CppUtil {

@@ -1,7 +1,6 @@
 namespace LanteFen;
 
 using System;
-using UnityEngine.Localization;
 using UnityEngine.Localization.Settings;
 
 // Le jeu change de langue en direct : la langue active est relue à chaque appel.

@@ -1,6 +1,5 @@
 namespace LanteFen;
 
-using System;
 using System.Collections.Generic;
 
 // Agrandit la lumière portée par le joueur ; les émetteurs rattachés à une

@@ -89,10 +89,6 @@ namespace UnityEngine {
         public static float realtimeSinceStartup => (float)Clock.Elapsed.TotalSeconds;
     }
 
-    // Seul un alias de using le nomme.
-    public static class Input {
-    }
-
     public class Object : Il2CppObjectBase {
     }
 

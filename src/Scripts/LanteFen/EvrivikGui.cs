@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using BepInEx.Logging;
 using UnityEngine;
-using Input = UnityEngine.Input;
 using Math = System.Math;
 
 namespace LanteFen;

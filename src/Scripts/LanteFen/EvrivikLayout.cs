@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using UnityEngine;
-using Input = UnityEngine.Input;
 using Math = System.Math;
 
 namespace LanteFen;
