@@ -15,26 +15,26 @@ internal class EvrivikLayout
     private readonly Stack<(string key, float top)> _boxKeys = new();
     private readonly Stack<(string key, float height)> _scrollKeys = new();
     private readonly Stack<Frame> _frames = new();
-    private Frame _f;
+    private Frame _frame;
     private int _owner;
     private int _counter;
     private static string _activeSlider;
     private static string _focusedField;
 
     /// <summary>Zone restante pour un contrôle à la position courante du flux.</summary>
-    public float Width => _f.Horizontal ? _f.Width - (_f.RowX - _f.X) : _f.Width;
+    public float Width => _frame.Horizontal ? _frame.Width - (_frame.RowX - _frame.X) : _frame.Width;
 
     public void Begin(Rect area, int owner = 0)
     {
         _frames.Clear();
         _owner = owner;
         _counter = 0;
-        _f = new Frame { X = area.x, Y = area.y, Width = area.width };
+        _frame = new Frame { X = area.x, Y = area.y, Width = area.width };
     }
 
     public void End()
     {
-        if (_f.Horizontal) EndHorizontal();
+        if (_frame.Horizontal) EndHorizontal();
     }
 
     /// <summary>
@@ -45,60 +45,60 @@ internal class EvrivikLayout
 
     private Rect Next(float width, float height)
     {
-        if (_f.Horizontal)
+        if (_frame.Horizontal)
         {
-            var w = width < 0 ? _f.Width - (_f.RowX - _f.X) : width;
-            var r = new Rect(_f.RowX, _f.Y, w, height);
-            _f.RowX += w + EvrivikGui.Gap;
-            _f.RowHeight = Math.Max(_f.RowHeight, height);
+            var w = width < 0 ? _frame.Width - (_frame.RowX - _frame.X) : width;
+            var r = new Rect(_frame.RowX, _frame.Y, w, height);
+            _frame.RowX += w + EvrivikGui.Gap;
+            _frame.RowHeight = Math.Max(_frame.RowHeight, height);
             return r;
         }
         else
         {
-            var r = new Rect(_f.X, _f.Y, width < 0 ? _f.Width : width, height);
-            _f.Y += height + EvrivikGui.Gap;
+            var r = new Rect(_frame.X, _frame.Y, width < 0 ? _frame.Width : width, height);
+            _frame.Y += height + EvrivikGui.Gap;
             return r;
         }
     }
 
     public void Space(float height = 8f)
     {
-        if (_f.Horizontal) _f.RowX += height;
-        else _f.Y += height;
+        if (_frame.Horizontal) _frame.RowX += height;
+        else _frame.Y += height;
     }
 
     /// <summary>Empile les contrôles suivants à la même hauteur.</summary>
     public void BeginHorizontal()
     {
-        _frames.Push(_f);
-        _f.Horizontal = true;
-        _f.RowX = _f.X;
-        _f.RowHeight = 0;
+        _frames.Push(_frame);
+        _frame.Horizontal = true;
+        _frame.RowX = _frame.X;
+        _frame.RowHeight = 0;
     }
 
     public void EndHorizontal()
     {
-        var h = _f.RowHeight;
-        _f = _frames.Pop();
-        _f.Y += h + EvrivikGui.Gap;
+        var h = _frame.RowHeight;
+        _frame = _frames.Pop();
+        _frame.Y += h + EvrivikGui.Gap;
     }
 
     /// <summary>Colonne de largeur fixe ou restante, à remplir verticalement.</summary>
     public void BeginColumn(float width = -1)
     {
-        var w = width < 0 ? _f.Width - (_f.RowX - _f.X) : width;
-        _frames.Push(_f);
-        _columnTops.Push(_f.Y);
-        _f = new Frame { X = _f.RowX, Y = _f.Y, Width = w };
+        var w = width < 0 ? _frame.Width - (_frame.RowX - _frame.X) : width;
+        _frames.Push(_frame);
+        _columnTops.Push(_frame.Y);
+        _frame = new Frame { X = _frame.RowX, Y = _frame.Y, Width = w };
     }
 
     public void EndColumn()
     {
-        var h = _f.Y - _columnTops.Pop();
-        var w = _f.Width;
-        _f = _frames.Pop();
-        _f.RowX += w + EvrivikGui.Gap;
-        _f.RowHeight = Math.Max(_f.RowHeight, h);
+        var h = _frame.Y - _columnTops.Pop();
+        var w = _frame.Width;
+        _frame = _frames.Pop();
+        _frame.RowX += w + EvrivikGui.Gap;
+        _frame.RowHeight = Math.Max(_frame.RowHeight, h);
     }
 
     private static readonly Dictionary<string, float> BoxHeights = new();
@@ -111,21 +111,21 @@ internal class EvrivikLayout
     {
         var key = NextKey();
         BoxHeights.TryGetValue(key, out var height);
-        if (height > 0) GUI.Box(new Rect(_f.X, _f.Y, _f.Width, height), "");
-        _frames.Push(_f);
-        _f.X += 6f;
-        _f.Width -= 12f;
-        _f.Y += 4f;
-        _boxKeys.Push((key, _f.Y - 4f));
+        if (height > 0) GUI.Box(new Rect(_frame.X, _frame.Y, _frame.Width, height), "");
+        _frames.Push(_frame);
+        _frame.X += 6f;
+        _frame.Width -= 12f;
+        _frame.Y += 4f;
+        _boxKeys.Push((key, _frame.Y - 4f));
     }
 
     public void EndBox()
     {
         var (key, top) = _boxKeys.Pop();
-        var bottom = _f.Y;
-        _f = _frames.Pop();
+        var bottom = _frame.Y;
+        _frame = _frames.Pop();
         BoxHeights[key] = bottom - top + 2f;
-        _f.Y = bottom + 2f + 4f;
+        _frame.Y = bottom + 2f + 4f;
     }
 
     public void Label(string text, float width = -1)
@@ -207,7 +207,7 @@ internal class EvrivikLayout
     public int Toolbar(int selected, string[] labels, float width = -1)
     {
         var w = ((width < 0 ? Width : width) - EvrivikGui.Gap * (labels.Length - 1)) / labels.Length;
-        var started = _f.Horizontal;
+        var started = _frame.Horizontal;
         if (!started) BeginHorizontal();
         var result = selected;
         for (var i = 0; i < labels.Length; i++)
@@ -337,9 +337,9 @@ internal class EvrivikLayout
         }
 
         GUI.BeginGroup(new Rect(rect.x, rect.y, rect.width - 8, height));
-        _frames.Push(_f);
+        _frames.Push(_frame);
         _scrollKeys.Push((key, height));
-        _f = new Frame { X = 0, Y = -offset, Width = rect.width - 8 };
+        _frame = new Frame { X = 0, Y = -offset, Width = rect.width - 8 };
     }
 
     private struct Frame
@@ -353,8 +353,8 @@ internal class EvrivikLayout
     {
         var key = _scrollKeys.Pop().key;
         ScrollOffsets.TryGetValue(key, out var offset);
-        ContentHeights[key] = _f.Y + offset;
+        ContentHeights[key] = _frame.Y + offset;
         GUI.EndGroup();
-        _f = _frames.Pop();
+        _frame = _frames.Pop();
     }
 }

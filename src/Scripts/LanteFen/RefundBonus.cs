@@ -22,10 +22,10 @@ internal static class RefundBonus
             providers[id] = bonus;
             AppDomain.CurrentDomain.SetData(ProvidersKey, providers);
 
-            var active_ = AppDomain.CurrentDomain.GetData(ActiveKey) as Dictionary<string, Func<bool>>
+            var actives = AppDomain.CurrentDomain.GetData(ActiveKey) as Dictionary<string, Func<bool>>
                           ?? new Dictionary<string, Func<bool>>();
-            active_[id] = active;
-            AppDomain.CurrentDomain.SetData(ActiveKey, active_);
+            actives[id] = active;
+            AppDomain.CurrentDomain.SetData(ActiveKey, actives);
         }
     }
 
