@@ -75,8 +75,7 @@ internal static class PngLoader
         if (width <= 0 || height <= 0) throw new InvalidDataException("PNG sans en-tête");
         if (type == 3 && palette == null) throw new InvalidDataException("PNG sans palette");
 
-        var bpp = channels;
-        var row = width * bpp;
+        var row = width * channels;
         var raw = new byte[(row + 1) * height];
         stream.Position = 0;
         using (var z = new ZLibStream(stream, CompressionMode.Decompress))
@@ -87,7 +86,7 @@ internal static class PngLoader
                 total += read;
             }
 
-        var prior = new byte[row * height];
+        var unfiltered = new byte[row * height];
         for (var y = 0; y < height; y++)
         {
             var filter = raw[y * (row + 1)];
@@ -96,9 +95,9 @@ internal static class PngLoader
             var above = dst - row;
             for (var x = 0; x < row; x++)
             {
-                var left = x < bpp ? 0 : prior[dst + x - bpp];
-                var up = y > 0 ? prior[above + x] : 0;
-                var upLeft = y > 0 && x >= bpp ? prior[above + x - bpp] : 0;
+                var left = x < channels ? 0 : unfiltered[dst + x - channels];
+                var up = y > 0 ? unfiltered[above + x] : 0;
+                var upLeft = y > 0 && x >= channels ? unfiltered[above + x - channels] : 0;
                 int add = filter switch
                 {
                     0 => 0,
@@ -108,30 +107,30 @@ internal static class PngLoader
                     4 => Paeth(left, up, upLeft),
                     _ => throw new InvalidDataException($"filtre PNG {filter}")
                 };
-                prior[dst + x] = (byte)(raw[src + x] + add);
+                unfiltered[dst + x] = (byte)(raw[src + x] + add);
             }
         }
 
-        if (type == 6) return prior;
+        if (type == 6) return unfiltered;
 
         var pixels = new byte[width * height * 4];
-        for (int p = 0, i = 0, o = 0; p < width * height; p++, i += bpp, o += 4)
+        for (int p = 0, i = 0, o = 0; p < width * height; p++, i += channels, o += 4)
         {
             switch (type)
             {
                 case 0:
-                    pixels[o] = pixels[o + 1] = pixels[o + 2] = prior[i];
+                    pixels[o] = pixels[o + 1] = pixels[o + 2] = unfiltered[i];
                     pixels[o + 3] = 255;
                     break;
                 case 2:
-                    pixels[o] = prior[i];
-                    pixels[o + 1] = prior[i + 1];
-                    pixels[o + 2] = prior[i + 2];
+                    pixels[o] = unfiltered[i];
+                    pixels[o + 1] = unfiltered[i + 1];
+                    pixels[o + 2] = unfiltered[i + 2];
                     pixels[o + 3] = 255;
                     break;
                 case 3:
                 {
-                    var color = prior[i];
+                    var color = unfiltered[i];
                     if (color * 3 + 2 >= palette.Length) throw new InvalidDataException("couleur hors palette");
                     pixels[o] = palette[color * 3];
                     pixels[o + 1] = palette[color * 3 + 1];
@@ -140,8 +139,8 @@ internal static class PngLoader
                     break;
                 }
                 case 4:
-                    pixels[o] = pixels[o + 1] = pixels[o + 2] = prior[i];
-                    pixels[o + 3] = prior[i + 1];
+                    pixels[o] = pixels[o + 1] = pixels[o + 2] = unfiltered[i];
+                    pixels[o + 3] = unfiltered[i + 1];
                     break;
             }
         }
