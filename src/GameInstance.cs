@@ -92,7 +92,7 @@ internal static class GameInstance {
 
             foreach (var file in System.IO.Directory.GetFiles(main)) {
                 var name = System.IO.Path.GetFileName(file);
-                if (name == "persistent.save" || name.StartsWith("evrivik_", StringComparison.Ordinal)) {
+                if (name == "persistent.save" || name.StartsWith(SaveSlotApi.Prefix, StringComparison.Ordinal)) {
                     System.IO.File.Copy(file, System.IO.Path.Combine(directory, name), true);
                 }
             }

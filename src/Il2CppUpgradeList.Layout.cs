@@ -4,8 +4,8 @@ using System;
 using System.Runtime.InteropServices;
 using Il2CppInterop.Runtime;
 
-// Seconde moitié : disposition réelle de UpgradeManager.UpgradeData, lue une
-// fois à l'exécution, et lecture directe des éléments dans le tableau natif.
+// Disposition réelle de UpgradeManager.UpgradeData, lue une fois à
+// l'exécution, et lecture directe des éléments dans le tableau natif.
 internal static partial class Il2CppUpgradeList {
     // IL2CPP rapporte les offsets des champs d'un type valeur après l'en-tête
     // d'objet (classe, moniteur).
